@@ -27,7 +27,7 @@ namespace IMSAppDataExecutable
                 }
                 catch (DirectoryNotFoundException)
                 {
-                    Directory.CreateDirectory(executingAssembly);
+                    Directory.CreateDirectory(Path.GetDirectoryName(LogFile));
                     StreamWriter sw2 = File.CreateText(LogFile);
                     sw2.Close();
                 }
@@ -42,9 +42,10 @@ namespace IMSAppDataExecutable
         public void Write(string text)
         {
 
-            StreamWriter sw = File.AppendText(LogFile);
-            sw.WriteLine(text);
-            sw.Close();
+            using (StreamWriter sw = File.AppendText(LogFile))
+            {
+                sw.WriteLine(text);
+            }
 
         }
 

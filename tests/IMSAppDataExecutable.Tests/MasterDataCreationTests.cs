@@ -1,5 +1,6 @@
 using Microsoft.Xrm.Sdk;
 using System;
+using System.IO;
 using Xunit;
 
 // Console, MasterData.xml next to the program and DataImportLog are shared by every run.
@@ -137,6 +138,16 @@ namespace IMSAppDataExecutable.Tests
             Assert.Contains("mims_stagequeuemappingupdate Entity Creation Ended", run.Log);
             Assert.Contains("WebPages Entity Update Ended", run.Log);
             Assert.Contains("Data Creation Completed.....", run.Output);
+        }
+
+        [Fact]
+        public void Log_CreatesTheMissingFolderOfItsFile()
+        {
+            string logFile = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString(), "DataImportLog");
+
+            new Log(logFile).Write("line");
+
+            Assert.Equal("line" + Environment.NewLine, File.ReadAllText(logFile));
         }
 
         [Fact]
