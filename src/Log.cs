@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Reflection;
 
 namespace IMSAppDataExecutable
 {
@@ -14,8 +13,6 @@ namespace IMSAppDataExecutable
         //Constructor 
         public Log(string logFile)
         {
-            string executingAssembly = (Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location)).ToString();
-            executingAssembly = executingAssembly.Replace("\\Debug", "");
             LogFile = logFile;
             if (!File.Exists(LogFile))
             {
