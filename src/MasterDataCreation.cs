@@ -24,7 +24,7 @@ namespace IMSAppDataExecutable
     {
         private IOrganizationService Service = null;
         private int count = 0;
-        private string AssemblyPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location).ToString();
+        private string AssemblyPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
         private List<string> CreateEntitiesList = new List<string>();
         private XmlDocument xmlDoc = new XmlDocument();
         public string websiteId;
@@ -201,7 +201,7 @@ namespace IMSAppDataExecutable
                         {
 
 
-                            String attributename = xnchildnodes.Name.ToString();
+                            String attributename = xnchildnodes.Name;
 
                             // adx_startstep points at a webform step, and steps are created later
                             // in the list, so it is left out here.
@@ -242,7 +242,7 @@ namespace IMSAppDataExecutable
                                                     case "adx_publishingstate":
                                                         attributevalue = publishingId;
                                                         break;
-                                                };
+                                                }
                                             }
                                             CreateEntity.Attributes[attributename] = new EntityReference(logicalName, new Guid(attributevalue));
                                             // sets attribute type as record
@@ -376,9 +376,9 @@ namespace IMSAppDataExecutable
 
                             
 
-                            foreach (var value in xntargetidnodelist)
+                            foreach (XmlNode value in xntargetidnodelist)
                             {
-                                String targetid = ((System.Xml.XmlNode)(value)).ChildNodes[0].Value;
+                                String targetid = value.ChildNodes[0].Value;
                                 EntityRefCollection.Add(new EntityReference(entityReffrenceName, new Guid(targetid)));
                             }
 
@@ -485,7 +485,7 @@ namespace IMSAppDataExecutable
 
                         foreach (XmlNode xnchildnodes in xnwebpage.ChildNodes)
                         {
-                            String attributename = xnchildnodes.Name.ToString();
+                            String attributename = xnchildnodes.Name;
                             String attributevalue = xnchildnodes.InnerText;
 
                             if (xnchildnodes.Attributes != null && xnchildnodes.Attributes["type"] != null)
@@ -549,7 +549,7 @@ namespace IMSAppDataExecutable
 
                     foreach (XmlNode xnchildnodes in xnwebpage.ChildNodes)
                     {
-                        String attributename = xnchildnodes.Name.ToString();
+                        String attributename = xnchildnodes.Name;
                         String attributevalue = xnchildnodes.InnerText;
 
                         if (xnchildnodes.Attributes != null && xnchildnodes.Attributes["type"] != null)
