@@ -25,7 +25,6 @@ namespace IMSAppDataExecutable
         private IOrganizationService Service = null;
         private int count = 0;
         private string AssemblyPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
-        private List<string> CreateEntitiesList = new List<string>();
         private XmlDocument xmlDoc = new XmlDocument();
         public string websiteId;
         public string rootbusinessunitId;
@@ -155,8 +154,6 @@ namespace IMSAppDataExecutable
         {
 
             String strrecordid = string.Empty;
-            String elementname = string.Empty;
-            String elementvalue = string.Empty;
             // Counts how many adx_webformstep sections have been seen so far. On the first pass
             // adx_nextstep is skipped, because the step it points to may not exist yet.
             int webformstepcount = 0;
@@ -166,7 +163,6 @@ namespace IMSAppDataExecutable
                 log.Write(CreateEntities + " Entity Creation Started");
 
 
-                int entitiescount = 0;
                 if (CreateEntities == "adx_webformstep")
                 {
                     webformstepcount++;
@@ -289,9 +285,7 @@ namespace IMSAppDataExecutable
                             };
                             // Upsert makes reruns repeatable: an existing id is updated, a new one
                             // is created.
-                            var upsertResp = (UpsertResponse)Service.Execute(upsertReq);
-
-                            entitiescount = entitiescount + 1;
+                            Service.Execute(upsertReq);
                         }
 
                         catch (Exception ex)
@@ -461,9 +455,6 @@ namespace IMSAppDataExecutable
         /// </summary>
         public Dictionary<string, string> TeamIds(string strEntityname, Dictionary<string, string> TeamIds)
         {
-            String strrecordid = string.Empty;
-            String elementname = string.Empty;
-            String elementvalue = string.Empty;
             // id and teamname are not reset per team. A team node missing a field reuses the
             // previous team's value, and Add then throws on the duplicate key, which is logged.
             String id = "";
@@ -472,15 +463,12 @@ namespace IMSAppDataExecutable
             {
 
 
-                int entitiescount = 0;
-
                 XmlNodeList nodesforentity = xmlDoc.DocumentElement.SelectNodes(strEntityname + "/team");
 
                 foreach (XmlNode xnwebpage in nodesforentity)
                 {
                     try
                     {
-                        Entity CreateEntity = new Entity("team");
 
 
                         foreach (XmlNode xnchildnodes in xnwebpage.ChildNodes)
@@ -503,7 +491,6 @@ namespace IMSAppDataExecutable
                                 }
                             }
                         }
-                        entitiescount = entitiescount + 1;
                         TeamIds.Add(id, teamname);
                     }
 
@@ -532,13 +519,9 @@ namespace IMSAppDataExecutable
         public void UpdateWebPagesScriptinContentPage(string strEntityname)
         {
             log.Write("WebPages Entity Update Started ");
-            String strrecordid = string.Empty;
-            String elementname = string.Empty;
-            String elementvalue = string.Empty;
 
             try
             {
-                int entitiescount = 0;
 
                 XmlNodeList nodesforentity = xmlDoc.DocumentElement.SelectNodes(strEntityname + "/adx_webpage");
 
@@ -583,7 +566,6 @@ namespace IMSAppDataExecutable
                                         try
                                         {
                                             Service.Update(UpdateEntity);
-                                            entitiescount = entitiescount + 1;
                                             log.Write("udpated " + webPageCollection.Entities[0].Attributes["adx_name"]);
                                         }
                                         catch (Exception)
