@@ -186,14 +186,14 @@ namespace IMSAppDataExecutable
                 // entities.
                 XmlNodeList nodesforentity = xmlDoc.DocumentElement.SelectNodes(CreateEntities + "/" + entityname);
 
-                foreach (XmlNode xnwebpage in nodesforentity)
+                foreach (XmlNode xnrecord in nodesforentity)
                 {
                     try
                     {
                         Entity CreateEntity = new Entity(entityname);
 
 
-                        foreach (XmlNode xnchildnodes in xnwebpage.ChildNodes)
+                        foreach (XmlNode xnchildnodes in xnrecord.ChildNodes)
                         {
 
 
@@ -346,7 +346,7 @@ namespace IMSAppDataExecutable
                             EntityReferenceCollection EntityRefCollection = new EntityReferenceCollection();
 
                             String recordid = xnchildnodes.Attributes[0].Value;
-                            String entityReffrenceName = xnchildnodes.Attributes[1].Value;
+                            String entityReferenceName = xnchildnodes.Attributes[1].Value;
 
                             String entityname = xnchildnodes.Attributes[2].Value;
                             String relationShipname = xnchildnodes.Attributes[3].Value;
@@ -373,7 +373,7 @@ namespace IMSAppDataExecutable
                             foreach (XmlNode value in xntargetidnodelist)
                             {
                                 String targetid = value.ChildNodes[0].Value;
-                                EntityRefCollection.Add(new EntityReference(entityReffrenceName, new Guid(targetid)));
+                                EntityRefCollection.Add(new EntityReference(entityReferenceName, new Guid(targetid)));
                             }
 
                             try
@@ -465,13 +465,13 @@ namespace IMSAppDataExecutable
 
                 XmlNodeList nodesforentity = xmlDoc.DocumentElement.SelectNodes(strEntityname + "/team");
 
-                foreach (XmlNode xnwebpage in nodesforentity)
+                foreach (XmlNode xnteam in nodesforentity)
                 {
                     try
                     {
 
 
-                        foreach (XmlNode xnchildnodes in xnwebpage.ChildNodes)
+                        foreach (XmlNode xnchildnodes in xnteam.ChildNodes)
                         {
                             String attributename = xnchildnodes.Name;
                             String attributevalue = xnchildnodes.InnerText;
